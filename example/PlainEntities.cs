@@ -6,36 +6,41 @@ using Monocle;
 namespace LimboExample
 {
     /// <summary>
-    /// Two plain kinds of the example's own, so that a zone's lists can pick one by its full type
-    /// name. Each is an 8x8 hitbox that draws itself as a filled square.
+    /// The example's own plain kinds, so that a zone's lists can pick one by its full type name.
+    /// Each is an 8x8 hitbox that draws itself as a filled square of its colour.
     /// </summary>
-    [CustomEntity("example/crate")]
-    public class Crate : Entity
+    public abstract class PlainEntity : Entity
     {
-        public Crate(EntityData data, Vector2 offset)
+        private readonly Color color;
+
+        protected PlainEntity(EntityData data, Vector2 offset, Color color)
             : base(data.Position + offset)
         {
+            this.color = color;
             Collider = new Hitbox(8, 8);
         }
 
         public override void Render()
         {
-            Draw.Rect(Collider.Bounds, Color.SaddleBrown);
+            Draw.Rect(Collider.Bounds, color);
+        }
+    }
+
+    [CustomEntity("example/crate")]
+    public class Crate : PlainEntity
+    {
+        public Crate(EntityData data, Vector2 offset)
+            : base(data, offset, Color.SaddleBrown)
+        {
         }
     }
 
     [CustomEntity("example/barrel")]
-    public class Barrel : Entity
+    public class Barrel : PlainEntity
     {
         public Barrel(EntityData data, Vector2 offset)
-            : base(data.Position + offset)
+            : base(data, offset, Color.SteelBlue)
         {
-            Collider = new Hitbox(8, 8);
-        }
-
-        public override void Render()
-        {
-            Draw.Rect(Collider.Bounds, Color.SteelBlue);
         }
     }
 }

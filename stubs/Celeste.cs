@@ -1,4 +1,4 @@
-// Stand-in for the game (Celeste): the level, its session and the map's entity data, with only
+// Stand-in for the game, namespace Celeste: the level, its session and the map's entity data, with only
 // what the mod and the example's host part use.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the game's mod loader (Everest): the module base classes, its registration, its
+// Stand-in for the game's mod loader, namespace Celeste.Mod: the module base classes, its registration, its
 // logger and the attribute that names a mod's entities.
 using System;
 using System.Collections.Generic;
@@ -34,8 +34,6 @@ namespace Celeste.Mod
 
     public static class Everest
     {
-        public static readonly List<EverestModule> Modules = new List<EverestModule>();
-
         /// <summary>
         /// Gives the module a new instance of each of its settings, session and save data types,
         /// then loads it.
@@ -45,18 +43,13 @@ namespace Celeste.Mod
             module._Settings = (EverestModuleSettings)Activator.CreateInstance(module.SettingsType);
             module._Session = (EverestModuleSession)Activator.CreateInstance(module.SessionType);
             module._SaveData = (EverestModuleSaveData)Activator.CreateInstance(module.SaveDataType);
-            Modules.Add(module);
             module.Load();
         }
     }
 
     public enum LogLevel
     {
-        Verbose,
-        Debug,
-        Info,
-        Warn,
-        Error
+        Verbose
     }
 
     public static class Logger

@@ -1,4 +1,4 @@
-// Stand-in for the game's engine (Monocle): only what the mod and the example's host part use.
+// Stand-in for the game's engine, namespace Monocle: only what the mod and the example's host part use.
 // No GPU runs here, so drawing is recorded in Draw.Calls instead of rendered.
 using System;
 using System.Buffers.Binary;
@@ -25,17 +25,8 @@ namespace Monocle
             Position = position;
         }
 
-        public float X
-        {
-            get => Position.X;
-            set => Position.X = value;
-        }
-
-        public float Y
-        {
-            get => Position.Y;
-            set => Position.Y = value;
-        }
+        public float X => Position.X;
+        public float Y => Position.Y;
 
         public Collider Collider
         {

@@ -35,8 +35,10 @@ namespace LimboTests
             var start = Positions(shells);
             var level = Make("a-00", new[] { Zone(40, 16, ("shuffleCount", 3), ("onEachShuffleFlag", "each"), ("completedFlag", "done")) }.Concat(shells).ToArray());
 
-            // A frame of delay, one of highlight, one to start the move and one to make it.
-            Step(level, 3);
+            // A frame of delay and highlight, one to start the move and one to make it.
+            Step(level, 1);
+            Assert.Contains(Draw.Calls, c => c.What == "HollowRect");
+            Step(level, 2);
             Assert.True(level.Session.GetFlag("each"));
             Assert.False(level.Session.GetFlag("done"));
 
