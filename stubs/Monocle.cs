@@ -122,8 +122,8 @@ namespace Monocle
         public float Width;
         public float Height;
 
-        public float AbsoluteLeft => (Entity?.Position.X ?? 0f) + Position.X;
-        public float AbsoluteTop => (Entity?.Position.Y ?? 0f) + Position.Y;
+        public float AbsoluteLeft => Entity.Position.X + Position.X;
+        public float AbsoluteTop => Entity.Position.Y + Position.Y;
 
         public Rectangle Bounds => new Rectangle((int)Math.Floor(AbsoluteLeft), (int)Math.Floor(AbsoluteTop), (int)Math.Ceiling(Width), (int)Math.Ceiling(Height));
 
@@ -230,12 +230,17 @@ namespace Monocle
 
         public static void Rect(Rectangle rect, Color color)
         {
-            Calls.Add(new DrawCall("Rect", new Vector2(rect.X, rect.Y), new Vector2(rect.Width, rect.Height), Vector2.One, color));
+            Record("Rect", rect, color);
         }
 
         public static void HollowRect(Rectangle rect, Color color)
         {
-            Calls.Add(new DrawCall("HollowRect", new Vector2(rect.X, rect.Y), new Vector2(rect.Width, rect.Height), Vector2.One, color));
+            Record("HollowRect", rect, color);
+        }
+
+        private static void Record(string what, Rectangle rect, Color color)
+        {
+            Calls.Add(new DrawCall(what, new Vector2(rect.X, rect.Y), new Vector2(rect.Width, rect.Height), Vector2.One, color));
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Celeste;
 using Microsoft.Xna.Framework;
@@ -38,6 +39,11 @@ namespace LimboTests
         public static Level Make(string room, params Entity[] entities)
         {
             return Make("Celeste/lvl_editor", room, entities);
+        }
+
+        public static Level Make(string room, Entity zone, IEnumerable<Entity> entities)
+        {
+            return Make(room, entities.Prepend(zone).ToArray());
         }
 
         public static Level Make(string sid, string room, params Entity[] entities)

@@ -33,7 +33,7 @@ namespace LimboTests
         {
             var shells = Row(4);
             var start = Positions(shells);
-            var level = Make("a-00", new[] { Zone(40, 16, ("shuffleCount", 3), ("onEachShuffleFlag", "each"), ("completedFlag", "done")) }.Concat(shells).ToArray());
+            var level = Make("a-00", Zone(40, 16, ("shuffleCount", 3), ("onEachShuffleFlag", "each"), ("completedFlag", "done")), shells);
 
             // A frame of delay and highlight, one to start the move and one to make it.
             Step(level, 1);
@@ -54,7 +54,7 @@ namespace LimboTests
         public void PairsSwapOnlyWithinTheirPairAndLeaveAnOddLastInPlace()
         {
             var shells = Row(5);
-            var level = Make("a-00", new[] { Zone(50, 16, ("algorithm", "Pairs"), ("shuffleCount", 4)) }.Concat(shells).ToArray());
+            var level = Make("a-00", Zone(50, 16, ("algorithm", "Pairs"), ("shuffleCount", 4)), shells);
 
             Step(level, 12);
 
@@ -77,8 +77,8 @@ namespace LimboTests
             };
             var eight = Row(8);
             var three = Row(3);
-            var level = Make("a-00", Zone(80, 16, ("algorithm", "Limbo"), ("shuffleCount", 1)), eight[0], eight[1], eight[2], eight[3], eight[4], eight[5], eight[6], eight[7]);
-            var small = Make("a-00", Zone(30, 16, ("algorithm", "Limbo"), ("shuffleCount", 1)), three[0], three[1], three[2]);
+            var level = Make("a-00", Zone(80, 16, ("algorithm", "Limbo"), ("shuffleCount", 1)), eight);
+            var small = Make("a-00", Zone(30, 16, ("algorithm", "Limbo"), ("shuffleCount", 1)), three);
 
             Step(level, 3);
             Step(small, 3);
@@ -94,7 +94,7 @@ namespace LimboTests
         public void PartwayThroughAMoveEachEntityStandsAtTheEasedFraction(string easing, double fraction)
         {
             var shells = Row(8);
-            var level = Make("a-00", new[] { Zone(80, 16, ("algorithm", "Limbo"), ("easingType", easing), ("moveDelay", 1f), ("shuffleCount", 1)) }.Concat(shells).ToArray());
+            var level = Make("a-00", Zone(80, 16, ("algorithm", "Limbo"), ("easingType", easing), ("moveDelay", 1f), ("shuffleCount", 1)), shells);
             var start = Positions(shells);
 
             // The move starts on frame 2; two frames later it is a quarter of the way.
@@ -150,7 +150,7 @@ namespace LimboTests
         public void StopFlagStopsPartwayThroughAMoveWithoutCompleting()
         {
             var shells = Row(8);
-            var level = Make("a-00", new[] { Zone(80, 16, ("algorithm", "Limbo"), ("moveDelay", 1f), ("stopFlag", "halt"), ("completedFlag", "done")) }.Concat(shells).ToArray());
+            var level = Make("a-00", Zone(80, 16, ("algorithm", "Limbo"), ("moveDelay", 1f), ("stopFlag", "halt"), ("completedFlag", "done")), shells);
             var slots = Positions(shells);
 
             Step(level, 4);
@@ -231,7 +231,7 @@ namespace LimboTests
         [Fact]
         public void ShuffleCountZeroGoesOnUntilStopFlag()
         {
-            var level = Make("a-00", new[] { Zone(20, 16, ("shuffleCount", 0), ("onEachShuffleFlag", "each"), ("stopFlag", "halt"), ("completedFlag", "done")) }.Concat(Row(2)).ToArray());
+            var level = Make("a-00", Zone(20, 16, ("shuffleCount", 0), ("onEachShuffleFlag", "each"), ("stopFlag", "halt"), ("completedFlag", "done")), Row(2));
 
             Step(level, 30);
             level.Session.SetFlag("each", false);
