@@ -590,7 +590,8 @@ namespace Celeste.Mod.limboObjects.Entities
         }
 
         /// <summary>
-        /// Leaves entities wherever the current animation frame put them, and sets no flag.
+        /// Leaves entities wherever the current animation frame put them, drops any highlight, and
+        /// sets no flag.
         /// </summary>
         private void StopShuffle()
         {
@@ -598,6 +599,7 @@ namespace Celeste.Mod.limboObjects.Entities
             isShuffling = false;
             awaitingDelay = false;
             awaitingHighlight = false;
+            highlightedEntity = null;
         }
         
         // Padrões predefinidos, um é escolhido aleatoriamente a cada troca
